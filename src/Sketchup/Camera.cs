@@ -1,0 +1,94 @@
+using Eltador.Ruby;
+using Eltador.Sketchup.SketchupApi.RubyImpl.Geom;
+using Eltador.Sketchup.SketchupApi.Sketchup;
+using System;
+using System.Runtime.CompilerServices;
+using GlmSharp;
+
+namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
+{
+	internal class Camera : RubyInstance, ICamera
+	{
+		public Camera(RubyValue value) : base(value) { }
+
+		/// <summary>
+		/// CallerMemberName puts the calling property's name into the exception message.
+		/// </summary>
+		private void VerifyIsOrthographic([CallerMemberName] string propertyName = "")
+		{
+			if (IsPerspective)
+			{
+				throw new InvalidOperationException(propertyName + " is only valid for an orthographic camera.");
+			}
+		}
+
+		private void VerifyIsPerspective([CallerMemberName] string propertyName = "")
+		{
+			if (!IsPerspective)
+			{
+				throw new InvalidOperationException(propertyName + " is only valid for a perspective camera.");
+			}
+		}
+
+		public double AspectRatio {
+			get
+			{
+				// The aspect ratio is only read for perspective cameras; orthographic ones throw
+				// here.
+				VerifyIsPerspective();
+				return (double)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"aspect_ratio");
+			}
+		}
+		public bool IsPerspective {
+			get => (bool)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"perspective?");
+			set => RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"perspective=", (RubyValue)value);
+		}
+
+		/// <summary>
+		/// This reads the Ruby method "is_2d?", not a two-point-specific query.
+		/// </summary>
+		public bool IsTwoPoint => (bool)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"is_2d?");
+
+		public double OrthographicHeight {
+			get
+			{
+				VerifyIsOrthographic();
+				return (double) RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"height");
+			}
+			set
+			{
+				// The mode check comes before the Ruby call, so a wrong-mode set throws without
+				// changing the camera.
+				VerifyIsOrthographic();
+				RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"height=", (RubyValue)value);
+			}
+		}
+
+		public double Fov {
+			get
+			{
+				VerifyIsPerspective();
+				return (double)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"fov");
+			}
+			set
+			{
+				VerifyIsPerspective();
+				RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"fov=", (RubyValue)value);
+			}
+		}
+
+		public bool FovIsHeight => (bool)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"fov_is_height?");
+
+		public dvec3 Eye => Point3D.ToDvec(RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"eye"));
+
+		public dvec3 Direction => Point3D.ToDvec(RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"direction"));
+
+		public dvec3 Up => Point3D.ToDvec(RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"up"));
+
+		public void Set(dvec3 eye, dvec3 direction, dvec3 up)
+		{
+			// The eye is sent as a point, while direction and up are sent as vectors.
+			RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"set", Point3D.ToRuby(eye), Vector3D.ToRuby(direction), Vector3D.ToRuby(up));
+		}
+	}
+}
