@@ -25,7 +25,7 @@ internal class PolygonMesh(RubyValue value) : RubyInstance(value), IPolygonMesh
     {
         // Resolved once per process; ToRuby instantiates this host class, while the readers go
         // through the helper module defined below.
-        ThisClass = Do.rb_const_get(Do.rb_const_get(Object, "Geom"), "PolygonMesh");
+        ThisClass = Do.rb_const_get(Do.rb_const_get(RubyApi.Object, "Geom"), "PolygonMesh");
         // The helpers flatten nested host arrays so each read is one call returning a flat value
         // array, three per point, normal or UV.
         Do.rb_eval_string(@"

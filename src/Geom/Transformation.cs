@@ -10,7 +10,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Geom;
 internal static class Transformation
 {
     private static readonly RubyId IdToArray = "to_a";
-    private static readonly RubyValue ThisClass = Do.rb_const_get(Do.rb_const_get(Object, "Geom"), "Transformation");
+    private static readonly RubyValue ThisClass = Do.rb_const_get(Do.rb_const_get(RubyApi.Object, "Geom"), "Transformation");
 
     public static RubyValue ToRuby(dmat4 transformation)
     {

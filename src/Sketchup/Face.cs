@@ -18,7 +18,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         {
             // The back material is read once, when the wrapper is built, and is not refreshed
             // afterwards.
-            BackMaterial = Material.CreateMaterial(rb_funcallv(Do, Value, IdBackMaterial));
+            BackMaterial = RubyImpl.Sketchup.Material.CreateMaterial(rb_funcallv(Do, Value, IdBackMaterial));
         }
 
         public IPolygonMesh Mesh(PolygonMeshFlags flags)

@@ -1,3 +1,4 @@
+using System;
 using GlmSharp;
 using Eltador.Ruby;
 

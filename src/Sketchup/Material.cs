@@ -1,3 +1,4 @@
+using System;
 using Eltador.Ruby;
 using GlmSharp;
 using System.Linq;
@@ -28,10 +29,10 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 		/// </summary>
 		public gvec4<byte> Color
 		{
-			get => Sketchup.Color.ToGlm(
+			get => RubyImpl.Sketchup.Color.ToGlm(
 				RubyApi.rb_funcallv(RubyApi.Do, Value, "color"));
 
-			set => RubyApi.rb_funcallv(RubyApi.Do, Value, "color=", Sketchup.Color.ToRuby(value));
+			set => RubyApi.rb_funcallv(RubyApi.Do, Value, "color=", RubyImpl.Sketchup.Color.ToRuby(value));
 		}
 
 		/// <summary>
@@ -59,7 +60,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 		public string DisplayName => (string)RubyApi.rb_funcallv(RubyApi.Do, Value, "display_name");
 
 		public IG.ITexture Texture => 
-			Sketchup.Texture.Create(
+			RubyImpl.Sketchup.Texture.Create(
 				RubyApi.rb_funcallv(RubyApi.Do, Value, "texture"));
 
 		private static readonly RubyValue ColorClass = RubyApi.Do.rb_const_get(Sketchup.SketchupModule, "Color");
