@@ -4,6 +4,11 @@
 require_relative 'geom'
 require_relative 'observers'
 require_relative 'model'
+require_relative 'timers'
+require_relative 'modeling'
+require_relative 'appearance'
+require_relative 'ui'
+require_relative 'view'
 
 module Sketchup
   @app_observers = Observable::List.new

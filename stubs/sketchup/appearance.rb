@@ -1,0 +1,1 @@
+# SketchUp stand-in: materials, textures, layers, scenes, shadows, options and selection.

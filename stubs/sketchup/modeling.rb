@@ -1,0 +1,1 @@
+# SketchUp stand-in: attributes, components, operations, ray test and section planes.

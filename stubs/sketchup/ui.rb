@@ -1,0 +1,1 @@
+# SketchUp stand-in: the UI module (commands, toolbars, menus, message boxes, cursors).

@@ -1,0 +1,1 @@
+# SketchUp stand-in: cameras, the view, input points and tools.
