@@ -303,6 +303,38 @@ module Sketchup
     alias at []
   end
 
+  # The eye looks at the target; up is kept square to the line of sight.
+  class Camera
+    attr_reader :eye, :target, :up, :fov, :height
+
+    def initialize(eye = [0, -100, 0], target = [0, 0, 0], up = [0, 0, 1], perspective = true, fov = 35.0)
+      set(eye, target, up)
+      @perspective = perspective
+      @fov = fov.to_f
+      @height = 100.0
+    end
+
+    def set(eye, target, up)
+      @eye = Geom::Point3d.new(*eye.to_a)
+      @target = Geom::Point3d.new(*target.to_a)
+      @up = Geom::Vector3d.new(*up.to_a).normalize
+      self
+    end
+
+    def direction = (@target - @eye).normalize
+    def perspective? = @perspective
+  end
+
+  class View
+    attr_reader :model
+    attr_accessor :camera
+
+    def initialize(model)
+      @model = model
+      @camera = Camera.new
+    end
+  end
+
   class Model
     include Observable
 
@@ -320,6 +352,7 @@ module Sketchup
     def title = @path.empty? ? '' : File.basename(@path, '.*')
     def valid? = true
     def active_entities = @entities
+    def active_view = @active_view ||= View.new(self)
     def bounds = @entities.bounds
 
     def find_entity_by_id(*ids)
