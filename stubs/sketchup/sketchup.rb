@@ -8,6 +8,7 @@ require_relative 'timers'
 require_relative 'modeling'
 require_relative 'appearance'
 require_relative 'ui'
+require_relative 'app'
 require_relative 'view'
 
 module Sketchup
