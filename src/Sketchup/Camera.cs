@@ -87,8 +87,8 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
 		public void Set(dvec3 eye, dvec3 direction, dvec3 up)
 		{
-			// The eye is sent as a point, while direction and up are sent as vectors.
-			RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"set", Point3D.ToRuby(eye), Vector3D.ToRuby(direction), Vector3D.ToRuby(up));
+			// Ruby's set takes a target point, so the point one direction ahead of the eye is sent.
+			RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"set", Point3D.ToRuby(eye), Point3D.ToRuby(new dvec3(eye.x + direction.x, eye.y + direction.y, eye.z + direction.z)), Vector3D.ToRuby(up));
 		}
 	}
 }
