@@ -2,19 +2,6 @@
 # camera onto a viewport whose size the host sets, records what is drawn on it so a run can show
 # it, and picks what lies under a pixel by casting the pick ray at the model's faces and edges.
 module Sketchup
-  unless const_defined?(:Color, false)
-    # Red, green, blue and alpha, each 0 to 255.
-    class Color
-      attr_reader :red, :green, :blue, :alpha
-
-      def initialize(red = 0, green = 0, blue = 0, alpha = 255)
-        @red, @green, @blue, @alpha = [red, green, blue, alpha].map(&:to_i)
-      end
-
-      def to_a = [@red, @green, @blue, @alpha]
-    end
-  end
-
   # A point where edges meet; the stand-in's edges keep points, so the vertex at a point of some
   # entities is made when it is first asked for.
   class Vertex < Entity

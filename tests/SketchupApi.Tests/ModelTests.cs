@@ -116,7 +116,7 @@ public class ModelTests
         Assert.Equal([face, faces[2]], side.AdjacentFaces());
 
         Assert.Null(face.BackMaterial);
-        var back = Eval("f = Sketchup.active_model.entities.grep(Sketchup::Face)[0]; f.back_material = Sketchup::Material.new(f.model)");
+        var back = Eval("f = Sketchup.active_model.entities.grep(Sketchup::Face)[0]; f.back_material = f.model.materials.add('Back')");
         Assert.Equal(back, ((IRubyInstance)model.Entities.ToArray().OfType<IFace>().First().BackMaterial).Value);
     });
 
