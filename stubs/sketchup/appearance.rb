@@ -158,27 +158,22 @@ module Sketchup
   end
 
   class Materials < Entity
-    include Enumerable
+    include Collection
     attr_reader :current
 
     def initialize(model)
       super(model)
-      @materials = []
+      @items = []
       @undo = []
       @redo = []
     end
 
-    def to_a = @materials.reject(&:deleted?)
-    def each(&block) = to_a.each(&block)
-    def length = to_a.length
-    def [](key) = key.is_a?(Integer) ? to_a[key] : to_a.find { |m| m.name == key }
-    alias at []
 
     # A name in use gets the first free number after it.
     def add(name)
       name = (1..).lazy.map { |i| "#{name}#{i}" }.find { |n| !self[n] } if self[name]
       material = Material.new(self, name)
-      @materials << material
+      @items << material
       observers.notify(:onMaterialAdd, self, material)
       material
     end
@@ -223,7 +218,7 @@ module Sketchup
   # told as onSelectedRemoved: the name SketchUp really calls instead of onSelectionRemoved.
   class Selection
     include Observable
-    include Enumerable
+    include Collection
     attr_reader :model
 
     def initialize(model)
@@ -231,10 +226,6 @@ module Sketchup
       @items = []
     end
 
-    def to_a = @items.reject(&:deleted?)
-    def each(&block) = to_a.each(&block)
-    def length = to_a.length
-    def [](index) = to_a[index]
     def empty? = to_a.empty?
 
     def add(*entities)

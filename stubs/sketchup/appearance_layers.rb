@@ -69,7 +69,7 @@ module Sketchup
     def add(name)
       return self[name] if self[name]
       layer = Layer.new(model, name)
-      @layers << layer
+      @items << layer
       observers.notify(:onLayerAdded, self, layer)
       layer
     end

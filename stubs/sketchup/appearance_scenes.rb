@@ -44,7 +44,7 @@ module Sketchup
   end
 
   class Pages < Entity
-    include Enumerable
+    include Collection
     ALL = 4095
 
     @frame_observers = {}
@@ -65,17 +65,13 @@ module Sketchup
 
     def initialize(model)
       super(model)
-      @pages = []
+      @items = []
     end
-
-    def to_a = @pages.reject(&:deleted?)
-    def each(&block) = to_a.each(&block)
-    def length = to_a.length
 
     # The new scene shows the view as it is and becomes the selected one.
     def add(name = nil, flags = ALL, index = -1)
       page = Page.new(self, name || "Scene #{length + 1}", flags)
-      @pages.insert(index, page)
+      @items.insert(index, page)
       @selected_page = page
       observers.notify(:onElementAdded, self, page)
       contents_modified

@@ -101,9 +101,20 @@ module Sketchup
     def bounds = Geom::BoundingBox.new.add(@vertices)
   end
 
+  # A host collection: its live members in order, by index or by name.
+  module Collection
+    include Enumerable
+
+    def to_a = @items.reject(&:deleted?)
+    def each(&block) = to_a.each(&block)
+    def length = to_a.length
+    def [](key) = key.is_a?(Integer) ? to_a[key] : to_a.find { |e| e.name == key }
+    def at(index) = to_a[index]
+  end
+
   class Entities
     include Observable
-    include Enumerable
+    include Collection
 
     attr_reader :model, :parent
 
@@ -113,11 +124,7 @@ module Sketchup
       @items = []
     end
 
-    def to_a = @items.reject(&:deleted?)
-    def each(&block) = to_a.each(&block)
-    def length = to_a.length
     alias size length
-    def [](index) = to_a[index]
 
     def add_entity(entity)
       @items << entity
@@ -254,21 +261,16 @@ module Sketchup
   end
 
   class DefinitionList < Entity
-    include Enumerable
+    include Collection
 
     def initialize(model)
       super(model)
-      @definitions = []
+      @items = []
     end
-
-    def to_a = @definitions.reject(&:deleted?)
-    def each(&block) = to_a.each(&block)
-    def length = to_a.length
-    def [](key) = key.is_a?(Integer) ? to_a[key] : to_a.find { |d| d.name == key }
 
     def add(name)
       definition = ComponentDefinition.new(model, name)
-      @definitions << definition
+      @items << definition
       observers.notify(:onComponentAdded, self, definition)
       definition
     end
@@ -289,18 +291,12 @@ module Sketchup
   end
 
   class Layers < Entity
-    include Enumerable
+    include Collection
 
     def initialize(model)
       super(model)
-      @layers = [Layer.new(model, 'Layer0')]
+      @items = [Layer.new(model, 'Layer0')]
     end
-
-    def to_a = @layers.reject(&:deleted?)
-    def each(&block) = to_a.each(&block)
-    def length = to_a.length
-    def [](key) = key.is_a?(Integer) ? to_a[key] : to_a.find { |l| l.name == key }
-    alias at []
   end
 
   # The eye looks at the target; up is kept square to the line of sight.
