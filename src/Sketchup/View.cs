@@ -18,9 +18,9 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         /// </summary>
         private enum OpenGlConstants
         {
-            GL_LINE_STRIP = 2, // LineStrip
+            GL_LINE_STRIP = 3, // LineStrip
             GL_TRIANGLES = 4, // TriangleList
-            GL_TRIANGLE_STRIP = 6
+            GL_TRIANGLE_FAN = 6
         }
 
         public View(RubyValue value)
@@ -86,13 +86,13 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         }
 
         /// <summary>
-        /// A GL_TRIANGLE_STRIP is sent rather than a fan, so vertices are taken in strip order: a
-        /// square is given as 0,1,3,2, not around its edge.
+        /// A GL_TRIANGLE_FAN is sent, so every triangle shares the first vertex: a square is given
+        /// around its edge, 0,1,2,3.
         /// </summary>
         public void DrawTriangleFan(dvec3[] points)
         {
             var rubyPoints = Array.ConvertAll(points, Point3D.ToRuby);
-            RubyApi.rb_funcallv(RubyApi.Do, Value, "draw", (int) OpenGlConstants.GL_TRIANGLE_STRIP,
+            RubyApi.rb_funcallv(RubyApi.Do, Value, "draw", (int) OpenGlConstants.GL_TRIANGLE_FAN,
                 RubyApi.Do.rb_ary_new_from_values(rubyPoints.Length, rubyPoints));
         }
 

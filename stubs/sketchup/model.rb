@@ -313,7 +313,8 @@ module Sketchup
     def set(eye, target, up)
       @eye = Geom::Point3d.new(*eye.to_a)
       @target = Geom::Point3d.new(*target.to_a)
-      @up = Geom::Vector3d.new(*up.to_a).normalize
+      up = Geom::Vector3d.new(*up.to_a)
+      @up = (up - direction.scale(up.dot(direction))).normalize
       self
     end
 
@@ -346,7 +347,6 @@ module Sketchup
 
     def register(entity) = @by_id[entity.entityID] = entity
     def title = @path.empty? ? '' : File.basename(@path, '.*')
-    def valid? = true
     def active_entities = @entities
     def active_view = @active_view ||= View.new(self)
     def bounds = @entities.bounds
@@ -354,9 +354,5 @@ module Sketchup
     def find_entity_by_id(*ids)
       ids.flatten.map { |id| (e = @by_id[id]) && !e.deleted? ? e : nil }
     end
-  end
-
-  %w[Material Page Texture Behavior AttributeDictionaries AttributeDictionary].each do |name|
-    const_set(name, Class.new(Entity))
   end
 end
