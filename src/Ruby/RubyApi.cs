@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -84,6 +85,13 @@ module Eltador
 	module Interop
 		ERROR = Object.new
 		KEEP = Array.new(4096)
+		HELD = Hash.new(0).compare_by_identity
+		def self.hold(value)
+			HELD[value] += 1
+		end
+		def self.release(value)
+			HELD.delete(value) if (HELD[value] -= 1) <= 0
+		end
 		def self.call(receiver, method, args, block)
 			receiver.__send__(method, *args, &block)
 		rescue Exception => e
@@ -239,7 +247,13 @@ end
 				throw new RubyException(Native.rb_funcallv(Native.InteropModule, Native.IdLastError, 0, []));
 			}
 
-			return Keep(result);
+			Keep(result);
+			while (Released.TryDequeue(out var released))
+			{
+				Native.rb_funcallv(Native.InteropModule, Native.IdRelease, 1, [released]);
+			}
+
+			return result;
 		}
 
 		private static RubyValue[] ToArray(int count, IntPtr values)
@@ -252,6 +266,22 @@ end
 
 			return result;
 		}
+
+		/// <summary>Holds let go by collected wrappers, waiting for the Ruby thread.</summary>
+		private static readonly ConcurrentQueue<RubyValue> Released = new();
+
+		/// <summary>
+		/// Holds the value from Ruby's GC until it has been released as many times as it was held.
+		/// </summary>
+		internal static void Hold(RubyValue value)
+		{
+			Native.rb_funcallv(Native.InteropModule, Native.IdHold, 1, [value]);
+		}
+
+		/// <summary>
+		/// Lets go of one hold. Any thread may call it (finalizers do): Ruby does it after its next call.
+		/// </summary>
+		internal static void Release(RubyValue value) => Released.Enqueue(value);
 
 		private static int _keepIndex;
 
@@ -282,6 +312,8 @@ end
 			public static readonly RubyValue KeepRing = Eval("Eltador::Interop::KEEP");
 			public static readonly IntPtr IdCall = rb_intern("call");
 			public static readonly IntPtr IdLastError = rb_intern("last_error");
+			public static readonly IntPtr IdHold = rb_intern("hold");
+			public static readonly IntPtr IdRelease = rb_intern("release");
 
 			private static RubyValue Eval(string code)
 			{

@@ -13,12 +13,28 @@ namespace Eltador.Ruby
 	/// </summary>
 	public class RubyInstance : IRubyInstance
 	{
+		private RubyValue _value;
+
 		public RubyInstance(RubyValue value)
 		{
 			Value = value;
 		}
 
-		public RubyValue Value { get; protected set; }
+		~RubyInstance() => RubyApi.Release(_value);
+
+		/// <summary>
+		/// The Ruby object, held from Ruby's GC for as long as this wrapper lives.
+		/// </summary>
+		public RubyValue Value
+		{
+			get => _value;
+			protected set
+			{
+				RubyApi.Hold(value);
+				if (_value != default) RubyApi.Release(_value);
+				_value = value;
+			}
+		}
 
 		protected static RubyId Id(string name) => name;
 
