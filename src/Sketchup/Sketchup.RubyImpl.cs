@@ -187,7 +187,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 		/// <summary>
 		/// Gets a length from Sketchup.
 		/// </summary>
-		/// <param name="length">The length.</param>
+		/// <param name="length">The length in inches, the host's own unit.</param>
 		/// <returns>A string</returns>
 		public string FormatLength(double length)
 		{
