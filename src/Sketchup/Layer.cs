@@ -29,7 +29,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 		{
 			// The helper compares the layer with nil and turns any raised exception into -1, so
 			// IsLayerZero yields false instead of propagating a Ruby error into managed code.
-			const string ScriptCreateMethodFindLayer = @"
+			const string ScriptCreateLayerHelperClass = @"
 module Eltador
 	class LayerHelperClass
 		def self.check_layer_zero(layer)
@@ -43,7 +43,7 @@ module Eltador
 end
 ";
 
-			RubyApi.Do.rb_eval_string(ScriptCreateMethodFindLayer);
+			RubyApi.Do.rb_eval_string(ScriptCreateLayerHelperClass);
 
 			// rb_define_module returns the existing Eltador module that the eval just created,
 			// rather than defining a new one.

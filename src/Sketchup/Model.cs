@@ -116,15 +116,15 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         public void AddObserver(IToolsObserver observer)
         {
             var obs = ToolsObserver.GetRubyValue(observer);
-            var definitions = RubyApi.Do.rb_funcallv(Value, "tools");
-            RubyApi.Do.rb_funcallv(definitions, "add_observer", obs);
+            var tools = RubyApi.Do.rb_funcallv(Value, "tools");
+            RubyApi.Do.rb_funcallv(tools, "add_observer", obs);
         }
 
         public void RemoveObserver(IToolsObserver observer)
         {
             var obs = ToolsObserver.GetRubyValue(observer);
-            var definitions = RubyApi.Do.rb_funcallv(Value, "tools");
-            RubyApi.Do.rb_funcallv(definitions, "remove_observer", obs);
+            var tools = RubyApi.Do.rb_funcallv(Value, "tools");
+            RubyApi.Do.rb_funcallv(tools, "remove_observer", obs);
         }
 
         public void SelectTool(ITool tool)
@@ -375,12 +375,12 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
         public dvec3? RayTest(dvec3 point, dvec3 direction)
         {
-            var rubyArray = RubyApi.Do.rb_ary_new_from_values(2,
+            var ray = RubyApi.Do.rb_ary_new_from_values(2,
                 Point3D.ToRuby(point), Vector3D.ToRuby(direction));
             // The true argument is passed along with the ray. A Nil result means nothing was hit,
             // and otherwise element 0 holds the hit point.
-            var rubyArray2 = RubyApi.Do.rb_funcallv(Value, "raytest", rubyArray, RubyValue.True);
-            return rubyArray2 == RubyValue.Nil ? null : (dvec3?) Point3D.ToDvec(((RubyValue[]) rubyArray2)[0]);
+            var hit = RubyApi.Do.rb_funcallv(Value, "raytest", ray, RubyValue.True);
+            return hit == RubyValue.Nil ? null : (dvec3?) Point3D.ToDvec(((RubyValue[]) hit)[0]);
         }
 
         public IView ActiveView => new View(RubyApi.Do.rb_funcallv(Value, "active_view"));

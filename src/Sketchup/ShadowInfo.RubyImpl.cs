@@ -34,8 +34,8 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
             {
                 // Integer division by TicksPerSecond drops fractions, so 1.9 seconds past the
                 // epoch is written as 1, and times before 1970 give negative values.
-                long RailsSeconds = (value - new DateTime(1970, 1, 1)).Ticks / TimeSpan.TicksPerSecond;
-                RubyApi.Do.rb_funcallv(Value, "[]=", (RubyValue)"ShadowTime_time_t", (RubyValue)RailsSeconds);
+                long seconds = (value - new DateTime(1970, 1, 1)).Ticks / TimeSpan.TicksPerSecond;
+                RubyApi.Do.rb_funcallv(Value, "[]=", (RubyValue)"ShadowTime_time_t", (RubyValue)seconds);
             }
         }
 

@@ -15,8 +15,8 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 		{
 			RubyValue eltador = RubyApi.Do.rb_const_get(RubyApi.Object, "Eltador");
 			RubyValue sketchupModule = RubyApi.Do.rb_const_get(RubyApi.Object, "Sketchup");
-			RubyValue sketchupScapeParent = RubyApi.Do.rb_const_get(sketchupModule, "ShadowInfoObserver");
-			ThisClass = RubyApi.Do.rb_define_class_under(eltador, "ShadowInfoObserver", sketchupScapeParent);
+			RubyValue sketchupShadowInfoObserverParent = RubyApi.Do.rb_const_get(sketchupModule, "ShadowInfoObserver");
+			ThisClass = RubyApi.Do.rb_define_class_under(eltador, "ShadowInfoObserver", sketchupShadowInfoObserverParent);
 
 			RubyApi.Do.rb_define_alloc_func_safe(ThisClass, Allocator<IShadowInfoObserver>.Allocate);
 			RubyApi.Do.rb_define_method(ThisClass, "onShadowInfoChanged", OnShadowInfoChanged);

@@ -22,10 +22,10 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
 			RubyApi.Do.rb_define_module("Eltador");
 
-			InitializePythonEvalCode();
+			InitializeRubyEvalCode();
 		}
 
-		private static void InitializePythonEvalCode()
+		private static void InitializeRubyEvalCode()
 		{
 			// Forces these static constructors to run now, so their Ruby classes are registered
 			// during startup.
@@ -193,8 +193,8 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 		{
 			// The number is passed to Length.new as is, so it is formatted in the host's own
 			// length units and model settings.
-			var RubyClass = RubyApi.Do.rb_const_get(RubyApi.Object, "Length");
-			var rubyObject = RubyApi.Do.rb_funcallv(RubyClass, "new", (RubyValue)length);
+			var lengthClass = RubyApi.Do.rb_const_get(RubyApi.Object, "Length");
+			var rubyObject = RubyApi.Do.rb_funcallv(lengthClass, "new", (RubyValue)length);
 			return (string)RubyApi.Do.rb_funcallv(rubyObject, "to_s");
 		}
 
