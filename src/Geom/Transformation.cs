@@ -17,7 +17,7 @@ internal static class Transformation
         // The matrix is enumerated into sixteen values in GlmSharp's element order and handed to
         // the host constructor as one array.
         var array = Do.rb_ary_new_from_values(16,
-            ((IEnumerable<double>)transformation).Select(x => (RubyValue)x).ToArray());
+            transformation.Select(x => (RubyValue)x).ToArray());
         return rb_funcallv(Do, ThisClass, "new", array);
     }
 

@@ -9,9 +9,9 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
 		static AppObserver()
 		{
-			var eltadorModule = RubyApi.Do.rb_const_get(RubyApi.Object, (RubyId)"Eltador");
-			var sketchupModule = RubyApi.Do.rb_const_get(RubyApi.Object, (RubyId)"Sketchup");
-			var observerClass = RubyApi.Do.rb_const_get(sketchupModule, (RubyId)"AppObserver");
+			var eltadorModule = RubyApi.Do.rb_const_get(RubyApi.Object, "Eltador");
+			var sketchupModule = RubyApi.Do.rb_const_get(RubyApi.Object, "Sketchup");
+			var observerClass = RubyApi.Do.rb_const_get(sketchupModule, "AppObserver");
 
 			// This defines a Ruby subclass of Sketchup::AppObserver so the host calls back into
 			// the static methods below. Each Ruby instance wraps a managed IAppObserver through
@@ -19,11 +19,11 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 			ThisClass = RubyApi.Do.rb_define_class_under(eltadorModule, "AppObserver", observerClass);
 			RubyApi.rb_define_alloc_func_safe(RubyApi.Do, ThisClass, Allocator<IAppObserver>.Allocate);
 
-			RubyApi.rb_define_method(RubyApi.Do, ThisClass, "expectsStartupModelNotifications", (RubyApi.RubyFunc0) ExpectsStartupModelNotifications);
-			RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onActivateModel", (RubyApi.RubyFunc1)OnActivateModel);
-			RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onNewModel", (RubyApi.RubyFunc1)OnNewModel);
-			RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onOpenModel", (RubyApi.RubyFunc1)OnOpenModel);
-			RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onQuit", (RubyApi.RubyFunc0)OnQuit);
+			RubyApi.rb_define_method(RubyApi.Do, ThisClass, "expectsStartupModelNotifications", ExpectsStartupModelNotifications);
+			RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onActivateModel", OnActivateModel);
+			RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onNewModel", OnNewModel);
+			RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onOpenModel", OnOpenModel);
+			RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onQuit", OnQuit);
 		}
 
 		/// <summary>

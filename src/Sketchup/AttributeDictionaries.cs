@@ -14,7 +14,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 			get
 			{
 				// A missing dictionary yields nil from Ruby and null here.
-				var dict = RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"[]", (RubyValue)name);
+				var dict = RubyApi.rb_funcallv(RubyApi.Do, Value, "[]", name);
 				if (dict == RubyValue.Nil)
 				{
 					return null;
@@ -50,7 +50,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 				return RubyValue.Nil;
 			};
 
-			RubyApi.Do.rb_block_call(Value, (RubyId)"each", 0, null, function, RubyValue.Nil);
+			RubyApi.Do.rb_block_call(Value, "each", 0, null, function, RubyValue.Nil);
 
 			return values;
 		}

@@ -12,19 +12,19 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
 		public string Name
 		{
-			get => (string)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"name");
+			get => (string)RubyApi.rb_funcallv(RubyApi.Do, Value, "name");
 		}
 
 		public string this[string key]
 		{
-			get => (string)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"[]", (RubyValue)key);
-			set => RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"[]=", (RubyValue)key, (RubyValue)value);
+			get => (string)RubyApi.rb_funcallv(RubyApi.Do, Value, "[]", key);
+			set => RubyApi.rb_funcallv(RubyApi.Do, Value, "[]=", key, value);
 		}
 
 		public String[] GetKeys()
 		{
 			// The Ruby keys array is converted element by element, and each key is cast to string.
-			var pairs = (RubyValue[])RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"keys");
+			var pairs = (RubyValue[])RubyApi.rb_funcallv(RubyApi.Do, Value, "keys");
 			var result = new string[pairs.Length];
 			for (int i = 0; i < pairs.Length; ++i)
 			{
@@ -35,12 +35,12 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
 		public string DeleteKey(string key)
 		{
-			return (string)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"delete_key", (RubyValue)key);
+			return (string)RubyApi.rb_funcallv(RubyApi.Do, Value, "delete_key", key);
 		}
 
 		public override string ToString()
 		{
-			var entries = (RubyValue[])RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"to_a");
+			var entries = (RubyValue[])RubyApi.rb_funcallv(RubyApi.Do, Value, "to_a");
 
 			var stringBuilder = new StringBuilder();
 			stringBuilder.Append(base.ToString());

@@ -36,31 +36,31 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 				// The aspect ratio is only read for perspective cameras; orthographic ones throw
 				// here.
 				VerifyIsPerspective();
-				return (double)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"aspect_ratio");
+				return (double)RubyApi.rb_funcallv(RubyApi.Do, Value, "aspect_ratio");
 			}
 		}
 		public bool IsPerspective {
-			get => (bool)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"perspective?");
-			set => RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"perspective=", (RubyValue)value);
+			get => (bool)RubyApi.rb_funcallv(RubyApi.Do, Value, "perspective?");
+			set => RubyApi.rb_funcallv(RubyApi.Do, Value, "perspective=", value);
 		}
 
 		/// <summary>
 		/// This reads the Ruby method "is_2d?", not a two-point-specific query.
 		/// </summary>
-		public bool IsTwoPoint => (bool)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"is_2d?");
+		public bool IsTwoPoint => (bool)RubyApi.rb_funcallv(RubyApi.Do, Value, "is_2d?");
 
 		public double OrthographicHeight {
 			get
 			{
 				VerifyIsOrthographic();
-				return (double) RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"height");
+				return (double) RubyApi.rb_funcallv(RubyApi.Do, Value, "height");
 			}
 			set
 			{
 				// The mode check comes before the Ruby call, so a wrong-mode set throws without
 				// changing the camera.
 				VerifyIsOrthographic();
-				RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"height=", (RubyValue)value);
+				RubyApi.rb_funcallv(RubyApi.Do, Value, "height=", value);
 			}
 		}
 
@@ -68,27 +68,27 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 			get
 			{
 				VerifyIsPerspective();
-				return (double)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"fov");
+				return (double)RubyApi.rb_funcallv(RubyApi.Do, Value, "fov");
 			}
 			set
 			{
 				VerifyIsPerspective();
-				RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"fov=", (RubyValue)value);
+				RubyApi.rb_funcallv(RubyApi.Do, Value, "fov=", value);
 			}
 		}
 
-		public bool FovIsHeight => (bool)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"fov_is_height?");
+		public bool FovIsHeight => (bool)RubyApi.rb_funcallv(RubyApi.Do, Value, "fov_is_height?");
 
-		public dvec3 Eye => Point3D.ToDvec(RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"eye"));
+		public dvec3 Eye => Point3D.ToDvec(RubyApi.rb_funcallv(RubyApi.Do, Value, "eye"));
 
-		public dvec3 Direction => Point3D.ToDvec(RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"direction"));
+		public dvec3 Direction => Point3D.ToDvec(RubyApi.rb_funcallv(RubyApi.Do, Value, "direction"));
 
-		public dvec3 Up => Point3D.ToDvec(RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"up"));
+		public dvec3 Up => Point3D.ToDvec(RubyApi.rb_funcallv(RubyApi.Do, Value, "up"));
 
 		public void Set(dvec3 eye, dvec3 direction, dvec3 up)
 		{
 			// Ruby's set takes a target point, so the point one direction ahead of the eye is sent.
-			RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"set", Point3D.ToRuby(eye), Point3D.ToRuby(new dvec3(eye.x + direction.x, eye.y + direction.y, eye.z + direction.z)), Vector3D.ToRuby(up));
+			RubyApi.rb_funcallv(RubyApi.Do, Value, "set", Point3D.ToRuby(eye), Point3D.ToRuby(new dvec3(eye.x + direction.x, eye.y + direction.y, eye.z + direction.z)), Vector3D.ToRuby(up));
 		}
 	}
 }

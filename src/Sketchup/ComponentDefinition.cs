@@ -13,7 +13,7 @@ internal class ComponentDefinition(RubyValue value) : DrawingElement(value), ICo
     {
       return (string)RubyApi.rb_funcallv(RubyApi.Do, Value, IdName, []);
     }
-    set => RubyApi.rb_funcallv(RubyApi.Do, Value, "name=", [(RubyValue)value]);
+    set => RubyApi.rb_funcallv(RubyApi.Do, Value, "name=", [value]);
   }
 
   /// <summary>
@@ -48,7 +48,7 @@ internal class ComponentDefinition(RubyValue value) : DrawingElement(value), ICo
   /// </summary>
   public void SaveAs(string filePath)
   {
-    if ((bool)RubyApi.rb_funcallv(RubyApi.Do, Value, "save_as", [(RubyValue)filePath]) == false)
+    if ((bool)RubyApi.rb_funcallv(RubyApi.Do, Value, "save_as", [filePath]) == false)
       throw new Exception("Could not save component");
   }
 

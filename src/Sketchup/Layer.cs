@@ -141,7 +141,7 @@ end
 			var length = (int)RubyApi.rb_funcallv(RubyApi.Do, Value, "length");
 			var values = new RubyValue[length];
 			for (int i = 0; i < length; i++) {
-				values[i] = RubyApi.rb_funcallv(RubyApi.Do, Value, IdAt, (RubyValue)i);
+				values[i] = RubyApi.rb_funcallv(RubyApi.Do, Value, IdAt, i);
 			}
 			return Array.ConvertAll(values, value => new Layer(value));
 		}

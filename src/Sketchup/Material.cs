@@ -20,7 +20,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 		public double Alpha
 		{
 			get => (double)RubyApi.rb_funcallv(RubyApi.Do, Value, "alpha");
-			set => RubyApi.rb_funcallv(RubyApi.Do, Value, "alpha=", (RubyValue)value);
+			set => RubyApi.rb_funcallv(RubyApi.Do, Value, "alpha=", value);
 		}
 
 		/// <summary>
@@ -69,7 +69,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
 		public void SetTexture(string filename)
 		{
-			RubyApi.rb_funcallv(RubyApi.Do, Value, "texture=", (RubyValue)filename);
+			RubyApi.rb_funcallv(RubyApi.Do, Value, "texture=", filename);
 		}
 
 		/// <summary>
@@ -99,7 +99,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 			var length = (int)RubyApi.rb_funcallv(RubyApi.Do, Value, IdLength);
 			var values = new RubyValue[length];
 			for (int i = 0; i < length; i++) {
-				values[i] = RubyApi.rb_funcallv(RubyApi.Do, Value, IdAt, (RubyValue)i);
+				values[i] = RubyApi.rb_funcallv(RubyApi.Do, Value, IdAt, i);
 			}
 
 			// Elements go through CreateMaterial, so a nil entry would show up as a null array
@@ -109,7 +109,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
 		public IG.IMaterial Add(string name)
 		{
-			return Material.CreateMaterial(RubyApi.rb_funcallv(RubyApi.Do, Value, "add", (RubyValue)name));
+			return Material.CreateMaterial(RubyApi.rb_funcallv(RubyApi.Do, Value, "add", name));
 		}
 
 		public void AddObserver(IG.IMaterialsObserver observer)

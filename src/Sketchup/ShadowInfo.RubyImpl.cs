@@ -14,10 +14,10 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         /// Values are read by key through the [] method, so each property is a fresh Ruby call and
         /// nothing is cached.
         /// </summary>
-        public double Latitude => (double)RubyApi.Do.rb_funcallv(Value, "[]", (RubyValue)"Latitude");
-        public double Longitude => (double)RubyApi.Do.rb_funcallv(Value, "[]", (RubyValue)"Longitude");
-        public double NorthAngle => (double)RubyApi.Do.rb_funcallv(Value, "[]", (RubyValue)"NorthAngle");
-        public dvec3 SunDirection => Point3D.ToDvec(RubyApi.Do.rb_funcallv(Value, "[]", (RubyValue)"SunDirection"));
+        public double Latitude => (double)RubyApi.Do.rb_funcallv(Value, "[]", "Latitude");
+        public double Longitude => (double)RubyApi.Do.rb_funcallv(Value, "[]", "Longitude");
+        public double NorthAngle => (double)RubyApi.Do.rb_funcallv(Value, "[]", "NorthAngle");
+        public dvec3 SunDirection => Point3D.ToDvec(RubyApi.Do.rb_funcallv(Value, "[]", "SunDirection"));
 
         public DateTime ShadowTime
         {
@@ -25,7 +25,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
             {
                 // ShadowTime_time_t is whole seconds since 1970-01-01; for example 86400 maps to
                 // 1970-01-02 00:00.
-                long timestamp = (long)RubyApi.Do.rb_funcallv(Value, "[]", (RubyValue)"ShadowTime_time_t");
+                long timestamp = (long)RubyApi.Do.rb_funcallv(Value, "[]", "ShadowTime_time_t");
                 // The DateTime built here has Kind Unspecified and no time zone offset is applied;
                 // TimeZoneOffset is separate.
                 return new DateTime(1970, 1, 1) + TimeSpan.FromSeconds(timestamp);
@@ -35,16 +35,16 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
                 // Integer division by TicksPerSecond drops fractions, so 1.9 seconds past the
                 // epoch is written as 1, and times before 1970 give negative values.
                 long seconds = (value - new DateTime(1970, 1, 1)).Ticks / TimeSpan.TicksPerSecond;
-                RubyApi.Do.rb_funcallv(Value, "[]=", (RubyValue)"ShadowTime_time_t", (RubyValue)seconds);
+                RubyApi.Do.rb_funcallv(Value, "[]=", "ShadowTime_time_t", seconds);
             }
         }
 
-        public double TimeZoneOffset => (double)RubyApi.Do.rb_funcallv(Value, "[]", (RubyValue)"TZOffset");
+        public double TimeZoneOffset => (double)RubyApi.Do.rb_funcallv(Value, "[]", "TZOffset");
 
         public bool DisplayShadows
         {
-            get => (bool)RubyApi.Do.rb_funcallv(Value, "[]", (RubyValue)"DisplayShadows");
-            set => RubyApi.Do.rb_funcallv(Value, "[]=", (RubyValue)"DisplayShadows", (RubyValue)value);
+            get => (bool)RubyApi.Do.rb_funcallv(Value, "[]", "DisplayShadows");
+            set => RubyApi.Do.rb_funcallv(Value, "[]=", "DisplayShadows", value);
         }
 
         /// <summary>

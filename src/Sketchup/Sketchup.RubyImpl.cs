@@ -117,7 +117,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 					// holds the callback.
 					_timerFunc = SearchForCommon;
 					_timerId = (int)RubyApi.Do.rb_block_call(ui, "start_timer",
-						2, new RubyValue[] { (RubyValue)1, RubyValue.True }, _timerFunc, RubyValue.Nil);
+						2, new RubyValue[] { 1, RubyValue.True }, _timerFunc, RubyValue.Nil);
 				}
 			}
 		}
@@ -132,7 +132,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 		public void RemoveObserver(int frameChangeObserverId)
 		{
 			var pages = RubyApi.Do.rb_const_get(SketchupModule, "Pages");
-			RubyApi.Do.rb_funcallv(pages, "remove_frame_change_observer", (RubyValue)frameChangeObserverId);
+			RubyApi.Do.rb_funcallv(pages, "remove_frame_change_observer", frameChangeObserverId);
 		}
 
 		private bool _hasCommon = false;
@@ -144,15 +144,15 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 		/// </summary>
 		private RubyValue SearchForCommon(RubyValue blockarg, RubyValue data, int numberOfParameters, RubyValue[] parameters)
 		{
-			if ((bool)RubyApi.Do.rb_funcallv(RubyApi.Object, "const_defined?", (RubyValue)"Common"))
+			if ((bool)RubyApi.Do.rb_funcallv(RubyApi.Object, "const_defined?", "Common"))
 			{
 				var common = RubyApi.Do.rb_const_get(RubyApi.Object, "Common");
-				if ((bool)RubyApi.Do.rb_funcallv(common, "respond_to?", (RubyValue)"add_observer"))
+				if ((bool)RubyApi.Do.rb_funcallv(common, "respond_to?", "add_observer"))
 				{
 					var ui = RubyApi.Do.rb_const_get(RubyApi.Object, "UI");
 					// The timer is stopped before the queued observers are attached, so they are
 					// attached only once.
-					RubyApi.Do.rb_funcallv(ui, "stop_timer", (RubyValue)_timerId);
+					RubyApi.Do.rb_funcallv(ui, "stop_timer", _timerId);
 
 					lock (_unregisteredCommonObservers)
 					{
@@ -173,15 +173,15 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
 		public void SetStatusText(string statusText)
 		{
-			RubyApi.Do.rb_funcallv(SketchupModule, "set_status_text", (RubyValue)statusText);
+			RubyApi.Do.rb_funcallv(SketchupModule, "set_status_text", statusText);
 		}
 		/// <summary>
 		/// Slot 1 of the value box takes the label and slot 2 the value.
 		/// </summary>
 		public void SetVcbText(string label, string value)
 		{
-			RubyApi.Do.rb_funcallv(SketchupModule, "set_status_text", (RubyValue)label, (RubyValue)1);
-			RubyApi.Do.rb_funcallv(SketchupModule, "set_status_text", (RubyValue)value, (RubyValue)2);
+			RubyApi.Do.rb_funcallv(SketchupModule, "set_status_text", label, 1);
+			RubyApi.Do.rb_funcallv(SketchupModule, "set_status_text", value, 2);
 		}
 
 		/// <summary>
@@ -194,7 +194,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 			// The number is passed to Length.new as is, so it is formatted in the host's own
 			// length units and model settings.
 			var lengthClass = RubyApi.Do.rb_const_get(RubyApi.Object, "Length");
-			var rubyObject = RubyApi.Do.rb_funcallv(lengthClass, "new", (RubyValue)length);
+			var rubyObject = RubyApi.Do.rb_funcallv(lengthClass, "new", length);
 			return (string)RubyApi.Do.rb_funcallv(rubyObject, "to_s");
 		}
 
@@ -208,7 +208,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 			};
 			// TotalSeconds is passed as a float, so intervals under one second are kept; true
 			// makes the timer repeat.
-			RubyApi.Do.rb_block_call(ui, "start_timer", 2, new RubyValue[] { (RubyValue)interval.TotalSeconds, RubyValue.True }, callback, RubyValue.Nil);
+			RubyApi.Do.rb_block_call(ui, "start_timer", 2, new RubyValue[] { interval.TotalSeconds, RubyValue.True }, callback, RubyValue.Nil);
 
 			// The GCHandle keeps the callback alive for as long as the repeating timer may call
 			// it; the handle is never freed.
@@ -217,7 +217,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
 		public bool OpenFile(string filename)
 		{
-			return (bool)RubyApi.Do.rb_funcallv(SketchupModule, "open_file", (RubyValue)filename);
+			return (bool)RubyApi.Do.rb_funcallv(SketchupModule, "open_file", filename);
 		}
 
 		public void RefreshToolbars()

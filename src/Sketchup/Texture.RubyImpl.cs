@@ -22,12 +22,12 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
 
         public void Write(string filename, bool colorize = false)
         {
-            RubyApi.Do.rb_funcallv(Value, "write", (RubyValue)filename, (RubyValue)colorize);
+            RubyApi.Do.rb_funcallv(Value, "write", filename, colorize);
         }
 
         public IImageRep ImageRep(bool colorize = false)
         {
-            return RubyImpl.Sketchup.ImageRep.Create(RubyApi.Do.rb_funcallv(Value, "image_rep", (RubyValue)colorize));
+            return RubyImpl.Sketchup.ImageRep.Create(RubyApi.Do.rb_funcallv(Value, "image_rep", colorize));
         }
 
         /// <summary>
@@ -36,10 +36,10 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         /// </summary>
         public void SetSize(double width, double height)
         {
-            var sizeArray = Ruby.RubyApi.Do.rb_ary_new_from_values(2, new RubyValue[]
+            var sizeArray = RubyApi.Do.rb_ary_new_from_values(2, new RubyValue[]
             {
-                (RubyValue)UnitConversion.LengthUnitConverter.MeterToInch(width),
-                (RubyValue)UnitConversion.LengthUnitConverter.MeterToInch(height)
+                UnitConversion.LengthUnitConverter.MeterToInch(width),
+                UnitConversion.LengthUnitConverter.MeterToInch(height)
             });
             RubyApi.Do.rb_funcallv(Value, "size=", sizeArray);
         }

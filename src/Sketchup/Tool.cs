@@ -28,17 +28,17 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
             // The allocator ties each Ruby object to an ITool, so every method below can get back
             // the managed tool from self.
             RubyApi.rb_define_alloc_func_safe(RubyApi.Do, ThisClass, Allocator<ITool>.Allocate);
-            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "activate", new RubyApi.RubyFunc0(Activate));
-            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "deactivate", new RubyApi.RubyFunc1(Deactivate));
-            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "suspend", new RubyApi.RubyFunc1(Suspend));
-            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "resume", new RubyApi.RubyFunc1(Resume));
-            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "getExtents", new RubyApi.RubyFunc0(GetExtents));
-            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "draw", new RubyApi.RubyFunc1(Draw));
-            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onCancel", new RubyApi.RubyFunc2(OnCancel));
-            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onLButtonDown", new RubyApi.RubyFunc(OnLButtonDown));
-            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onKeyDown", new RubyApi.RubyFunc(OnKeyDown));
-            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onKeyUp", new RubyApi.RubyFunc(OnKeyUp));
-            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onMouseMove", new RubyApi.RubyFunc(OnMouseMove));
+            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "activate", Activate);
+            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "deactivate", Deactivate);
+            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "suspend", Suspend);
+            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "resume", Resume);
+            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "getExtents", GetExtents);
+            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "draw", Draw);
+            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onCancel", OnCancel);
+            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onLButtonDown", OnLButtonDown);
+            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onKeyDown", OnKeyDown);
+            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onKeyUp", OnKeyUp);
+            RubyApi.rb_define_method(RubyApi.Do, ThisClass, "onMouseMove", OnMouseMove);
         }
 
         /// <summary>

@@ -10,8 +10,8 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 
 		static Command()
 		{
-			var uiModule = RubyApi.Do.rb_const_get(RubyApi.Object, (RubyId)"UI");
-			CommandClass = RubyApi.Do.rb_const_get(uiModule, (RubyId)"Command");
+			var uiModule = RubyApi.Do.rb_const_get(RubyApi.Object, "UI");
+			CommandClass = RubyApi.Do.rb_const_get(uiModule, "Command");
 		}
 
 		public event EventHandler Executed;
@@ -43,7 +43,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 
 			// The block given to UI::Command.new runs on each activation, so the delegate is
 			// created before the Ruby object exists.
-			Value = RubyApi.Do.rb_block_call(CommandClass, (RubyId)"new", 1, new RubyValue[] { (RubyValue)menuText }, _executeFunc, RubyValue.Nil);
+			Value = RubyApi.Do.rb_block_call(CommandClass, "new", 1, new RubyValue[] { menuText }, _executeFunc, RubyValue.Nil);
 			_availabilityFunc = (arg, data, parameters, values) =>
 			{
 				var args = new CommandAvailabilityEventArgs { IsEnabled = true };
@@ -61,38 +61,38 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 				// or a handler throws.
 				return (RubyValue)(args.IsChecked ? 8 : (args.IsEnabled ? 0 : 1));
 			};
-			RubyApi.Do.rb_block_call(Value, (RubyId)"set_validation_proc", 0, null, _availabilityFunc,
+			RubyApi.Do.rb_block_call(Value, "set_validation_proc", 0, null, _availabilityFunc,
 				RubyValue.Nil);
 		}
 
 		public string MenuText
 		{
-			get => (string) RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"menu_text");
-			set => RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"menu_text=", (RubyValue)value);
+			get => (string) RubyApi.rb_funcallv(RubyApi.Do, Value, "menu_text");
+			set => RubyApi.rb_funcallv(RubyApi.Do, Value, "menu_text=", value);
 		}
 
 		public string StatusBarText
 		{
-			get => (string) RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"status_bar_text");
-			set => RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"status_bar_text=", (RubyValue)value);
+			get => (string) RubyApi.rb_funcallv(RubyApi.Do, Value, "status_bar_text");
+			set => RubyApi.rb_funcallv(RubyApi.Do, Value, "status_bar_text=", value);
 		}
 
 		public string ToolTip
 		{
-			get => (string)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"tooltip");
-			set => RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"tooltip=", (RubyValue)value);
+			get => (string)RubyApi.rb_funcallv(RubyApi.Do, Value, "tooltip");
+			set => RubyApi.rb_funcallv(RubyApi.Do, Value, "tooltip=", value);
 		}
 
 		public string SmallIconPath
 		{
-			get => (string)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"small_icon");
-			set => RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"small_icon=", (RubyValue)value);
+			get => (string)RubyApi.rb_funcallv(RubyApi.Do, Value, "small_icon");
+			set => RubyApi.rb_funcallv(RubyApi.Do, Value, "small_icon=", value);
 		}
 
 		public string LargeIconPath
 		{
-			get => (string)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"large_icon");
-			set => RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"large_icon=", (RubyValue)value);
+			get => (string)RubyApi.rb_funcallv(RubyApi.Do, Value, "large_icon");
+			set => RubyApi.rb_funcallv(RubyApi.Do, Value, "large_icon=", value);
 		}
 	}
 }

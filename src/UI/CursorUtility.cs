@@ -12,7 +12,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 
 		static CursorUtility()
 		{
-			UiModule = RubyApi.Do.rb_const_get(RubyApi.Object, (RubyId)"UI");
+			UiModule = RubyApi.Do.rb_const_get(RubyApi.Object, "UI");
 		}
 
 		public int CreateCursor(string cursorPath)
@@ -24,7 +24,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 				// The hotspot is at 0,0 for both coordinates.
 				var noHotSpot = (RubyValue) 0;
 
-				var cursorId = (RubyValue)RubyApi.rb_funcallv(RubyApi.Do, UiModule, (RubyId)"create_cursor", new[] { (RubyValue)cursorPath, noHotSpot, noHotSpot });
+				var cursorId = RubyApi.rb_funcallv(RubyApi.Do, UiModule, "create_cursor", cursorPath, noHotSpot, noHotSpot);
 				_cursorCache[cursorPath] = (int) cursorId;
 			}
 
@@ -33,8 +33,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 
 		public void SetCursor(int cursorId)
 		{
-			RubyValue displayedCursorId = (RubyValue)cursorId;
-			RubyApi.rb_funcallv(RubyApi.Do, UiModule, (RubyId)"set_cursor", displayedCursorId);
+			RubyApi.rb_funcallv(RubyApi.Do, UiModule, "set_cursor", cursorId);
 		}
 	}
 }

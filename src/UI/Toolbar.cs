@@ -11,13 +11,13 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 
 		static Toolbar()
 		{
-			var uiModule = RubyApi.Do.rb_const_get(RubyApi.Object, (RubyId)"UI");
-			ToolbarClass = RubyApi.Do.rb_const_get(uiModule, (RubyId)"Toolbar");
+			var uiModule = RubyApi.Do.rb_const_get(RubyApi.Object, "UI");
+			ToolbarClass = RubyApi.Do.rb_const_get(uiModule, "Toolbar");
 		}
 
 		public Toolbar(string name) : base(RubyValue.Nil)
 		{
-			Value = RubyApi.rb_funcallv(RubyApi.Do, ToolbarClass, (RubyId)"new", (RubyValue)name);
+			Value = RubyApi.rb_funcallv(RubyApi.Do, ToolbarClass, "new", name);
 		}
 
 		/// <summary>
@@ -27,7 +27,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 		/// </summary>
 		public void AddItem(ICommand command)
 		{
-			RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"add_item", ((IRubyInstance)command).Value);
+			RubyApi.rb_funcallv(RubyApi.Do, Value, "add_item", ((IRubyInstance)command).Value);
 
 			// Lock managed object to prevent it from getting garbage collected
 			GCHandle.Alloc(command);
@@ -35,24 +35,24 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 
 		public void AddSeparator()
 		{
-			RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"add_separator");
+			RubyApi.rb_funcallv(RubyApi.Do, Value, "add_separator");
 		}
 
 		public void Show()
 		{
-			RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"show");
+			RubyApi.rb_funcallv(RubyApi.Do, Value, "show");
 		}
 
 		public void Hide()
 		{
-			RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"hide");
+			RubyApi.rb_funcallv(RubyApi.Do, Value, "hide");
 		}
 
 		public void Restore()
 		{
-			RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"restore");
+			RubyApi.rb_funcallv(RubyApi.Do, Value, "restore");
 		}
 
-		public bool IsVisible => (bool)RubyApi.rb_funcallv(RubyApi.Do, Value, (RubyId)"visible?");
+		public bool IsVisible => (bool)RubyApi.rb_funcallv(RubyApi.Do, Value, "visible?");
 	}
 }

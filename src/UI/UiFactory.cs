@@ -10,7 +10,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 	{
 		static UiFactory()
 		{
-			UiModule = RubyApi.Do.rb_const_get(RubyApi.Object, (RubyId)"UI");
+			UiModule = RubyApi.Do.rb_const_get(RubyApi.Object, "UI");
 		}
 
 		public static RubyValue UiModule { get; }
@@ -27,7 +27,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 
 		public IMenu GetMenu(string name)
 		{
-			return new Sketchup.Menu(RubyApi.rb_funcallv(RubyApi.Do, UiModule, (RubyId)"menu", (RubyValue)name));
+			return new Sketchup.Menu(RubyApi.rb_funcallv(RubyApi.Do, UiModule, "menu", name));
 		}
 
 		public void AddContextMenuHandler(Action<IMenu> contextFunction)
@@ -48,13 +48,13 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.UI
 			// the garbage collector reclaiming it. The handle is never freed.
 			GCHandle.Alloc(function);
 
-			RubyApi.Do.rb_block_call(UiModule, (RubyId)"add_context_menu_handler", 0, new RubyValue[0], function, RubyValue.Nil);
+			RubyApi.Do.rb_block_call(UiModule, "add_context_menu_handler", 0, new RubyValue[0], function, RubyValue.Nil);
 		}
 
 		public int CreateMessagebox(string message)
 		{
 			// The int returned is the host's code for the button that closed the box.
-			return (int)RubyApi.rb_funcallv(RubyApi.Do, UiModule, (RubyId)"messagebox", (RubyValue)message);
+			return (int)RubyApi.rb_funcallv(RubyApi.Do, UiModule, "messagebox", message);
 		}
 	}
 }
