@@ -74,8 +74,7 @@ end
         var polygonValues = (RubyValue[])rb_funcallv(Do, PolygonMeshClass, IdPolygons, Value);
         // Host polygon indices are 1-based and may be negative, so the absolute value minus one
         // gives a 0-based point index; a polygon entry of -3 becomes 2.
-        var polygons = Array.ConvertAll(polygonValues, index => Math.Abs((int)index) - 1);
-        return polygons;
+        return Array.ConvertAll(polygonValues, index => Math.Abs((int)index) - 1);
     }
 
     public vec3[] GetNormals()

@@ -312,8 +312,7 @@ namespace Eltador.Sketchup.SketchupApi.RubyImpl.Sketchup
         {
             var definitions = RubyApi.Do.rb_funcallv(Value, "definitions");
 // ReSharper disable once StringLiteralTypo
-            var modelId = RubyApi.Do.rb_funcallv(definitions, "entityID");
-            return modelId;
+            return RubyApi.Do.rb_funcallv(definitions, "entityID");
         }
 
         public IComponentDefinition CreateDefinition(string name)
